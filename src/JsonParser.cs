@@ -61,10 +61,8 @@ namespace OracleInternal.Core5
             long expAddress = 0;
 
             // Indexes of delimiter in DB token.
-            int b = 0;
-            // b and c start at 0 and 2, so a token with no dots leaves b=0, c=2; b >= c then only
-            // fails when both loops stop on a real dot at the same index, which cannot happen.
-            int c = 2;
+            int b = -1;
+            int c = -1;
 
             byte[] utf8Content = null;
             char[] claimContent = null;
@@ -100,7 +98,6 @@ namespace OracleInternal.Core5
                     }
                 }
 
-                // The loops never set b or c to -1, so only the b >= c test can trigger here.
                 if (-1 == b || -1 == c || b >= c)
                 {
                     traceMessage = "Token doesn't have required number of dots";
