@@ -8,9 +8,9 @@ namespace OracleInternal.Core5
 {
     public class BearerToken
     {
-        public static void GetBearerToken(string m_ociTenancy, string m_ociCompartment, string m_ociDatabase, string m_ociIamUrl, byte[] userPasswordBytes, out string subValueString)
+        public static void GetBearerToken(string m_ociTenancy, string m_ociCompartment, string m_ociDatabase, string m_ociIamUrl, byte[] userPasswordBytes, out string token)
         {
-            subValueString = string.Empty;
+            token = string.Empty;
 
             // The body is built by concatenation, so the ids are inserted as given without JSON
             // escaping.
@@ -52,9 +52,9 @@ namespace OracleInternal.Core5
                     {
                         // The response is expected to have a top level "token" attribute
                         JsonElement root = doc.RootElement;
-                        if (root.TryGetProperty("token", out JsonElement subElement))
+                        if (root.TryGetProperty("token", out JsonElement tokenElement))
                         {
-                            subValueString = subElement.GetString();
+                            token = tokenElement.GetString();
                         }
                     }
             }
