@@ -58,8 +58,6 @@ namespace OracleInternal.Core5
             errorCode = 0;
             traceMessage = string.Empty;
 
-            long expAddress = 0;
-
             // Indexes of delimiter in DB token.
             int b = -1;
             int c = -1;
@@ -141,15 +139,14 @@ namespace OracleInternal.Core5
                     JsonElement root = doc.RootElement;
                     // GetProperty throws when "sub" or "exp" is missing, and GetInt64 throws when
                     // "exp" is not an integer; both end in ORA_INVALID_TOKEN.
-                    JsonElement subAddress = root.GetProperty("sub");
-                    subUserInDBToken = subAddress.GetString();
+                    JsonElement subElement = root.GetProperty("sub");
+                    subUserInDBToken = subElement.GetString();
                     
                     JsonElement expElement = root.GetProperty("exp");
-                    expAddress = expElement.GetInt64();
 
                     // The "exp" claim holds the expiration time in seconds
                     // since the Unix epoch (UTC).
-                    dbTokenExpTimeInUtc = DateTimeOffset.FromUnixTimeSeconds(expAddress);
+                    dbTokenExpTimeInUtc = DateTimeOffset.FromUnixTimeSeconds(expElement.GetInt64());
                     // On expiry the out values keep the parsed user and time, but jwk stays empty
                     // because this returns before reading it.
                     if (IsExpired(dbTokenExpTimeInUtc))
