@@ -9,7 +9,7 @@ namespace OracleInternal.Core5
     /// </summary>
     public class JsonParser
     {
-        internal static int MAX_ACCCESSTOKEN_LENGTH = 16384;
+        internal static int MAX_ACCESSTOKEN_LENGTH = 16384;
 
         internal static int ORA_INVALID_TOKEN = 25707;
         internal static int ORA_EXPIRED_TOKEN = 25708;
@@ -69,7 +69,7 @@ namespace OracleInternal.Core5
             try
             {
                 // Make sure that access_token conforms to defined limit
-                if (dbToken.Length * 2 > MAX_ACCCESSTOKEN_LENGTH)
+                if (dbToken.Length * 2 > MAX_ACCESSTOKEN_LENGTH)
                 {
                     traceMessage = "Token size is more than 16KB";
                     errorCode = ORA_INVALID_TOKEN;
