@@ -28,9 +28,9 @@ namespace OracleInternal.Core5
                 //   the constructor takes DateTime and the offset from UTC.
                 //   Hence two dateTimeOffsetInstances are created and compared
                 //   to check if the token is expired or not.
-                DateTimeOffset localTimeNow = DateTimeOffset.Now.ToUniversalTime();
+                DateTimeOffset utcTimeNow = DateTimeOffset.Now.ToUniversalTime();
                 // Equal times count as expired; only a strictly later expiry is valid.
-                if (dbExpTimeInUTC > localTimeNow)
+                if (dbExpTimeInUTC > utcTimeNow)
                 {
                     // Not expired
                     return false;
