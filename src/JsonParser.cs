@@ -105,16 +105,16 @@ namespace OracleInternal.Core5
 
                 // Decode the second component of DB token.
                 // The decoding algorithms are from https://tools.ietf.org/html/rfc7515#appendix-C
-                int dbTokenLength = c - b - 1;
-                int rem = dbTokenLength % 4;
+                int claimLength = c - b - 1;
+                int rem = claimLength % 4;
                 if (rem > 0)
                 {
                     // Base64 needs a multiple of 4 chars, so 3 chars get 1 '=' and 6 chars get 2;
                     // a remainder of 0 adds nothing.
                     rem = 4 - rem;
                 }
-                dbTokenInCharArray = new char[dbTokenLength + rem];
-                for (int l = 0; l < dbTokenLength; l++)
+                dbTokenInCharArray = new char[claimLength + rem];
+                for (int l = 0; l < claimLength; l++)
                 {
                     char ch = dbToken[(b + 1) + l];
                     // Map the base64url alphabet back to standard base64 so Convert can decode it.
@@ -126,7 +126,7 @@ namespace OracleInternal.Core5
                 }
                 for (int k = 0; k < rem; k++)
                 {
-                    dbTokenInCharArray[dbTokenLength + k] = '=';
+                    dbTokenInCharArray[claimLength + k] = '=';
                 }
                 // An invalid length (remainder 1) or bad character throws here and is reported as
                 // an invalid token.
